@@ -46,7 +46,7 @@ public static class Prayers
     /// Must equal the number of Prayer members, since PrayerDay indexes Times by the enum's integer
     /// value.
     /// </summary>
-    public const int SlotCount = 6;
+    public const int Count = 6;
 }
 
 /// <summary>

@@ -6,7 +6,7 @@ namespace PrayerWidget.Core.Schedule;
 
 /// <summary>
 /// Decides whether to show the data-expiry reminder: only when the data state is
-/// Stale or Expired, and at most once per zone-local day.
+/// Warning or Expired, and at most once per zone-local day.
 /// </summary>
 /// <remarks>
 /// Records the day it fires in the settings store synchronously.
@@ -17,7 +17,7 @@ public sealed class UpdateReminder(PrayerRepository repository, IClock clock)
 
     public bool ShouldRemind(DataState state)
     {
-        if (state is not (DataState.Stale or DataState.Expired))
+        if (state is not (DataState.Warning or DataState.Expired))
             return false;
 
         // Invariant culture keeps the stored key format stable across user locales so the equality
