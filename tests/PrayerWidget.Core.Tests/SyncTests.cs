@@ -46,6 +46,7 @@ public sealed class SyncTests : IDisposable
     [Fact]
     public async Task SyncInstallsANewerPublishedBundle()
     {
+        new BundleInstaller(_repository, _clock, Keys.PublicPem).Install(Signed(Bundle("colombo", Today, 10)));
         Publish("colombo", Signed(Bundle("colombo", Today, 30)));
 
         var result = await Sync();
