@@ -14,9 +14,9 @@ public sealed class ScheduleTests : IDisposable
 
     public void Dispose() => _repository.Dispose();
 
-    private void Install(int days) =>
+    private void Install(PrayerBundle bundle) =>
         Assert.True(new BundleInstaller(_repository, ClockAt("2027-04-01T00:00:00"), Keys.PublicPem)
-            .Install(Signed(Bundle("colombo", Today, days))).Succeeded);
+            .Install(Signed(bundle)).Succeeded);
 
     private ScheduleSnapshot? ResolveAt(string local) =>
         new NextPrayerResolver(_repository, ClockAt(local), "colombo").Resolve();
@@ -51,7 +51,7 @@ public sealed class ScheduleTests : IDisposable
         var clock = ClockAt("2027-04-20T09:00:00");
         Assert.Equal(DataState.NoData, DataStateEvaluator.Evaluate(_repository, clock, "colombo").State);
 
-        Install(30);
+        Install(Bundle("colombo", Today, 30));
 
         var status = DataStateEvaluator.Evaluate(_repository, clock, "colombo");
         Assert.Equal(DataState.Warning, status.State);
@@ -70,7 +70,7 @@ public sealed class ScheduleTests : IDisposable
     [Fact]
     public void NextPrayerMidDay()
     {
-        Install(2);
+        Install(Bundle("colombo", Today, 2));
 
         var snapshot = ResolveAt("2027-04-01T13:00:00")!;
 
@@ -83,15 +83,14 @@ public sealed class ScheduleTests : IDisposable
     [Fact]
     public void AfterIshaTheNextIsTomorrowsFajr_WithOrWithoutTomorrowsRow()
     {
-        Install(1);
+        Install(Bundle("colombo", Today, 1));
         var withoutTomorrow = ResolveAt("2027-04-01T20:00:00")!;
         Assert.Equal(TimeSpan.FromHours(9), withoutTomorrow.TimeUntilNext);
 
-        new BundleInstaller(_repository, ClockAt("2027-04-01T00:00:00"), Keys.PublicPem).Install(Signed(
-            Bundle("colombo", Today.AddDays(1), 1) with
-            {
-                Days = [new BundleDay { Date = Today.AddDays(1), Times = ["04:30", .. Times[1..]] }],
-            }));
+        Install(Bundle("colombo", Today.AddDays(1), 1) with
+        {
+            Days = [new BundleDay { Date = Today.AddDays(1), Times = ["04:30", .. Times[1..]] }],
+        });
         var withTomorrow = ResolveAt("2027-04-01T20:00:00")!;
 
         Assert.Equal((Prayer.Isha, Prayer.Fajr), (withTomorrow.CurrentPrayer, withTomorrow.NextPrayer));
@@ -102,7 +101,7 @@ public sealed class ScheduleTests : IDisposable
     [Fact]
     public void NoNextPrayerWithoutTodaysRow()
     {
-        Install(1);
+        Install(Bundle("colombo", Today, 1));
         Assert.Null(ResolveAt("2027-04-02T09:00:00"));
     }
 
