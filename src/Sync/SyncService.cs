@@ -47,11 +47,7 @@ public sealed class SyncService
     /// Uses the built-in public key to check bundle signatures.
     /// </summary>
     public SyncService(PrayerRepository repository, IBundleFetcher fetcher, IClock clock, string zoneId)
-        : this(repository, fetcher, clock, zoneId,
-               "-----BEGIN PUBLIC KEY-----\n" +
-               "MFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAEU1nBVIKm8T+EzB2yv5J7x+A7J9T/\n" +
-               "FZ9MB5p4WehVOVTV3fwr3BqYygGGYnz0RqbRp6V/9d7YtIKtwxJieKqRlg==\n" +
-               "-----END PUBLIC KEY-----") { }
+        : this(repository, fetcher, clock, zoneId, SigningKeys.PublicKeyPem) { }
 
     public async Task<SyncResult> SyncAsync(bool force = false, CancellationToken cancellationToken = default)
     {
@@ -63,7 +59,7 @@ public sealed class SyncService
         // A device with comfortable data sends nothing at all.
         if (!force && !status.ShouldAttemptSync)
             return new SyncResult(SyncOutcome.NotDue,
-                $"{status.DaysRemaining} days of data remain; window opens at {60}");
+                $"{status.DaysRemaining} days of data remain; window opens at {DataStateEvaluator.SyncWindowDays}");
 
         // force skips both the horizon check and the budget, but the attempt is still counted
         // below.
