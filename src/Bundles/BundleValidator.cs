@@ -37,7 +37,7 @@ public static class BundleValidator
             // Short-circuit: every other check would be evaluated against a
             // format we don't understand and produce noise on top of the one
             // real answer, "update the widget".
-            errors.Add($"schema_version {bundle.SchemaVersion} is newer than supported ({1})");
+            errors.Add($"schema_version {bundle.SchemaVersion} is newer than supported (1)");
             return ValidationResult.Invalid(errors);
         }
 

@@ -1,5 +1,6 @@
 using System.Globalization;
 using PrayerWidget.Core.Data;
+using PrayerWidget.Core.Schedule;
 
 namespace PrayerWidget.Core.Settings;
 
@@ -42,7 +43,7 @@ public sealed record DisplaySettings
 
     public bool ShowTahajjud { get; init; } = true;
 
-    public int TahajjudGapMinutes { get; init; } = 30;
+    public int TahajjudGapMinutes { get; init; } = TahajjudCalculator.DefaultGapMinutes;
 
     public double CornerRadius { get; init; }
 
@@ -67,7 +68,7 @@ public sealed record DisplaySettings
         // A stored gap outside 5..90 is clamped, so "200" loads as 90 and "1" as 5.
         var tahajjudGap = int.TryParse(repository.GetSetting(TahajjudGapKey), out var parsedGap)
             ? Math.Clamp(parsedGap, MinTahajjudGapMinutes, MaxTahajjudGapMinutes)
-            : 30;
+            : TahajjudCalculator.DefaultGapMinutes;
 
         var radius = double.TryParse(
             repository.GetSetting(CornerRadiusKey),
@@ -75,7 +76,7 @@ public sealed record DisplaySettings
             CultureInfo.InvariantCulture,
             out var parsedRadius)
             ? Math.Clamp(parsedRadius, MinCornerRadius, MaxCornerRadius)
-            : 0.0;
+            : DefaultCornerRadius;
 
         var scale = double.TryParse(
             repository.GetSetting(ScaleKey),
