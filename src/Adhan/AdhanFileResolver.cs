@@ -38,11 +38,9 @@ public static class AdhanFileResolver
 
         // For a Fajr cue this line runs only when no Fajr file exists. The final fallback,
         // files[0], is reached only when every file looks like Fajr.
-        var primary = FindNamed(audioDirectory, "adhan")
-                      ?? files.FirstOrDefault(f => !LooksLikeFajr(f))
-                      ?? files[0];
-
-        return primary;
+        return FindNamed(audioDirectory, "adhan")
+               ?? files.FirstOrDefault(f => !LooksLikeFajr(f))
+               ?? files[0];
     }
 
     /// <summary>Whether the audio directory holds at least one playable adhan file.</summary>

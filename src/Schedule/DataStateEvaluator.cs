@@ -3,7 +3,7 @@ using PrayerWidget.Core.Time;
 
 namespace PrayerWidget.Core.Schedule;
 
-/// Converts the stored data's last-complete-year date into the state the UI acts on.
+/// Converts the stored data's valid-until date into the state the UI acts on.
 public static class DataStateEvaluator
 {
     // Days left at or below which newer data is looked for.

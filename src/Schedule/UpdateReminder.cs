@@ -1,5 +1,4 @@
 using PrayerWidget.Core.Data;
-using PrayerWidget.Core.Network;
 using PrayerWidget.Core.Time;
 
 namespace PrayerWidget.Core.Schedule;
